@@ -157,7 +157,7 @@ namespace Cheetah
             position.Tick(dtime, SmoothTime);
             speed.Tick(dtime, SmoothTime);
             position.Original += speed.Original * dtime;
-            position.Original += Vector3.Transform(localspeed, my) * dtime;
+            position.Original += Vector3.TransformVector(localspeed, my) * dtime;
 			
 			orientation.Tick(dtime, SmoothTime);
 			

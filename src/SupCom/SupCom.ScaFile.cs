@@ -34,6 +34,26 @@ namespace SupCom
 			ReadAnimData(br);
 		}
 
+		private string[] ReadBoneNames (BinaryReader br)
+		{
+			br.BaseStream.Seek(Header.mBoneNamesOffset, SeekOrigin.Begin);
+			// Each name takes at least its terminator byte.
+			if (Header.mNumBones > br.BaseStream.Length - br.BaseStream.Position)
+				throw new EndOfStreamException();
+			string[] names = new string[Header.mNumBones];
+			for (int i = 0; i < names.Length; i++)
+			{
+				StringBuilder name = new StringBuilder();
+				byte b;
+				while ((b = br.ReadByte()) != 0)
+				{
+					name.Append((char)b);
+				}
+				names[i] = name.ToString();
+			}
+			return names;
+		}
+
 		private void ReadBoneLinks (BinaryReader br)
 		{
 			br.BaseStream.Seek(Header.mBoneLinksOffset, SeekOrigin.Begin);

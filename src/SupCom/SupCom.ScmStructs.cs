@@ -67,6 +67,35 @@ namespace SupCom
 		}
 	}
 
+	public struct Vector3
+	{
+		public float X, Y, Z;
+
+		public static Vector3 Read (BinaryReader br)
+		{
+			Vector3 v3;
+			v3.X = br.ReadSingle();
+			v3.Y = br.ReadSingle();
+			v3.Z = br.ReadSingle();
+			return v3;
+		}
+	}
+
+	public struct Vector4
+	{
+		public float X, Y, Z, W;
+
+		public static Vector4 Read (BinaryReader br)
+		{
+			Vector4 v4;
+			v4.X = br.ReadSingle();
+			v4.Y = br.ReadSingle();
+			v4.Z = br.ReadSingle();
+			v4.W = br.ReadSingle();
+			return v4;
+		}
+	}
+
     public struct ScmVertData
 	{
 		public Vector3 mPosition;

@@ -59,6 +59,7 @@ namespace Cheetah.Physics
             if(Physics == null && Kill == false)
             {
                 Physics = CreatePhysicsObject(s);
+                Physics.Owner = this;
             }
         }
         public override void OnRemove(Scene s)
