@@ -51,15 +51,33 @@ namespace Cheetah.Graphics
 		/// </summary>
 		public void Consolidate()
 		{
-			Dictionary<ObjVertex, int> known = new Dictionary<ObjVertex, int>();
-			for(int i = 0; i < faces.Count; i++)
+			// The summed face normals of each smoothing group at each position, made once.
+			Dictionary<(int, Vector3), Vector3> sums = new Dictionary<(int, Vector3), Vector3>();
+			foreach(ObjFace f in faces)
 			{
-				ObjFace f = faces[i];
+				if(f.SmoothingGroup == -1 || f.SmoothingGroup == 0)
+					continue;
+				Vector3 n = FaceNormal(f);
+				foreach(Vector3 p in new HashSet<Vector3> { f.Vertex1.Position, f.Vertex2.Position, f.Vertex3.Position })
+				{
+					Vector3 sum;
+					sums.TryGetValue((f.SmoothingGroup, p), out sum);
+					sums[(f.SmoothingGroup, p)] = sum + n;
+				}
+			}
+			Dictionary<ObjVertex, int> known = new Dictionary<ObjVertex, int>();
+			foreach(ObjFace f in faces)
+			{
 				foreach(ObjVertex corner in new ObjVertex[] { f.Vertex1, f.Vertex2, f.Vertex3 })
 				{
 					ObjVertex v = corner;
 					if(v.Normal == Vector3.Zero)
-						v.Normal = SmoothNormal(f, v.Position);
+					{
+						if(f.SmoothingGroup == -1 || f.SmoothingGroup == 0)
+							v.Normal = FaceNormal(f).Normalized();
+						else
+							v.Normal = sums[(f.SmoothingGroup, v.Position)].Normalized();
+					}
 					int index;
 					if(!known.TryGetValue(v, out index))
 					{
@@ -70,19 +88,6 @@ namespace Cheetah.Graphics
 					Index.Add(index);
 				}
 			}
-		}
-
-		Vector3 SmoothNormal(ObjFace face, Vector3 position)
-		{
-			if(face.SmoothingGroup == -1 || face.SmoothingGroup == 0)
-				return FaceNormal(face).Normalized();
-			Vector3 sum = Vector3.Zero;
-			foreach(ObjFace f in faces)
-			{
-				if(f.SmoothingGroup == face.SmoothingGroup && (f.Vertex1.Position == position || f.Vertex2.Position == position || f.Vertex3.Position == position))
-					sum += FaceNormal(f);
-			}
-			return sum.Normalized();
 		}
 
 		/// <summary>
