@@ -313,10 +313,7 @@ namespace Cheetah
 		public virtual void DeSerializeRefs(DeSerializationContext context)
 		{
 			byte draws = context.ReadByte();
-			if(draws > 0)
-			{
-				Draw = new ArrayList(draws);
-			}
+			Draw = new ArrayList(draws);
 			for(byte i = 0; i < draws; ++i) {
 				short clsid = context.ReadInt16();
 				string path = context.ReadString();

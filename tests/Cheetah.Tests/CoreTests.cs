@@ -237,6 +237,13 @@ namespace Cheetah.Tests
 			Assert.Equal(new Vector3(9, 9, 9), old.Position);
 			Assert.Equal(0, old.age);
 			Assert.Same(parent, old.Attach);
+
+			n.Draw.Clear();
+			ms = new MemoryStream();
+			n.Serialize(new SerializationContext(ms, new Factory()));
+			ms.Position = 0;
+			copy.DeSerialize(new DeSerializationContext(ms, new Factory()));
+			Assert.Empty(copy.Draw);
 		}
 
 		[Fact]

@@ -172,6 +172,11 @@ namespace Cheetah.Tests
 			Assert.Equal(new Vector2(0, 1), verts[1].texture0);
 			Assert.True(red.Material.NoLighting);
 			Assert.Equal(0, red.Material.Shader.GetUniformLocation("EmissiveMap"));
+
+			Root server = TestRoot.Make(false, "thing.lwo", Lwo.Sample(), "red.png", "r", "blue.png", "b", "emissivemap.shader", "");
+			Mesh bare = (Mesh)server.ResourceManager.Load("thing.lwo", typeof(Mesh));
+			Assert.Equal(4, bare.SubMeshes[1].VertexCount);
+			Assert.Null(bare.SubMeshes[1].Vertices);
 		}
 
 		static byte[] Pof(string magic)

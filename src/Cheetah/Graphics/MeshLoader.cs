@@ -61,11 +61,13 @@ namespace Cheetah.Graphics {
 					verts[i].texture0=tex;
 				}
 				
-				// Byte size is 5 floats (3 position + 2 texture) of 4 bytes per vertex.
-				sm.Vertices=Root.Instance.UserInterface.Renderer.CreateStaticVertexBuffer(verts, verts.Length*5*4);
-				
 				sm.VertexCount = verts.Length;
-				sm.Vertices.Format = VertexFormat.VF_P3T2;
+				// Without a renderer no vertex buffer is made, as in LoadObj.
+				if(Root.Instance.UserInterface != null){
+					// Byte size is 5 floats (3 position + 2 texture) of 4 bytes per vertex.
+					sm.Vertices=Root.Instance.UserInterface.Renderer.CreateStaticVertexBuffer(verts, verts.Length*5*4);
+					sm.Vertices.Format = VertexFormat.VF_P3T2;
+				}
 			}
 			// Lightwave meshes get a fixed box of ±50 rather than one measured from the points.
 			m.BBox = new BoundingBox(new Vector3(-50,-50,-50),new Vector3(50,50,50));

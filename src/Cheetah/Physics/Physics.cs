@@ -48,7 +48,7 @@ namespace Cheetah.Physics
 		
 		
         
-        private bool CollisionSkin_callbackFn(CollisionSkin skin0, CollisionSkin skin1)
+        protected bool CollisionSkin_callbackFn(CollisionSkin skin0, CollisionSkin skin1)
         {
             if (skin0.Owner == null || skin1.Owner == null)
                 return true;
@@ -142,6 +142,8 @@ namespace Cheetah.Physics
 
             body = car.Chassis.Body;
             collision = car.Chassis.Skin;
+            collision.callbackFn += new CollisionCallbackFn(this.CollisionSkin_callbackFn);
+            body.ExternalData = this;
             SetCarMass(100f);
         }
 
