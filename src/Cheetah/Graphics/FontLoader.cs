@@ -55,7 +55,7 @@ namespace Cheetah.Graphics {
 		
 		public bool CanLoad(FileSystemNode n)
 		{
-			return n.info!=null && ((FileSystemInfo)n.info).Extension.ToLower()==".font";
+			return n.info!=null && n.info.Extension.ToLower()==".font";
 		}
 	}
 }

@@ -142,7 +142,7 @@ namespace Cheetah.Graphics {
 		
 		public bool CanLoad(FileSystemNode n)
 		{
-			return n.info!=null && ((FileSystemInfo)n.info).Extension.ToLower()==".pof";
+			return n.info!=null && n.info.Extension.ToLower()==".pof";
 		}
 	}
 }

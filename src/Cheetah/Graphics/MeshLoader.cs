@@ -18,9 +18,9 @@ namespace Cheetah.Graphics {
 			// Anything not .obj or .lwo is read as the MESHTEXT format; nodes without file info
 			// give null.
 			if(n.info != null){
-				if(((FileSystemInfo)n.info).Extension.ToLower()==".obj")
+				if(n.info.Extension.ToLower()==".obj")
 					return LoadObj(n);
-				else if(((FileSystemInfo)n.info).Extension.ToLower()==".lwo")
+				else if(n.info.Extension.ToLower()==".lwo")
 					return LoadLWO(n);
 				else
 					return LoadMesh(n);
@@ -424,9 +424,9 @@ namespace Cheetah.Graphics {
 		public bool CanLoad (FileSystemNode n)
 		{
 			return n.info!=null && 
-				(((FileSystemInfo)n.info).Extension.ToLower()==".mesh" || 
-				 ((FileSystemInfo)n.info).Extension.ToLower()==".obj" ||
-				 ((FileSystemInfo)n.info).Extension.ToLower()==".lwo");
+				(n.info.Extension.ToLower()==".mesh" || 
+				 n.info.Extension.ToLower()==".obj" ||
+				 n.info.Extension.ToLower()==".lwo");
 		}
 	}
 }

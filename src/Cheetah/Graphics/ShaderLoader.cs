@@ -23,7 +23,7 @@ namespace Cheetah.Graphics {
 		
 		public bool CanLoad (FileSystemNode n)
 		{
-			return n.info!=null && ((FileSystemInfo)n.info).Extension.ToLower()==".shader";
+			return n.info!=null && n.info.Extension.ToLower()==".shader";
 		}
 
 		private PrimitiveType ParsePrimitiveType(string text)
