@@ -196,8 +196,7 @@ namespace Cheetah
         {
             get
             {
-                Vector3 v = Vector3.Transform(Vector3.UnitZ, Orientation);
-                return v;
+                return Vector3.Transform(Vector3.UnitZ, Orientation);
             }
         }
         /// <summary>
@@ -207,8 +206,7 @@ namespace Cheetah
         {
             get
             {
-                Vector3 v = Vector3.Transform(Vector3.UnitX, Orientation);
-                return v;
+                return Vector3.Transform(Vector3.UnitX, Orientation);
             }
         }
         public void LookAt(float x, float y, float z)
@@ -336,7 +334,7 @@ namespace Cheetah
 						draws += 1;
 					}
 				}
-				context.Write((byte)draws);
+				context.Write(draws);
 
 				foreach(object o in Draw) {
 					if(o is IResource) {
@@ -353,14 +351,14 @@ namespace Cheetah
         public override void Serialize(SerializationContext context)
         {
             base.Serialize(context);
-			Vector3 pos = Position + Speed * (float)context.Latency;
+			Vector3 pos = Position + Speed * context.Latency;
 			context.Write(pos.X);
             context.Write(pos.Y);
             context.Write(pos.Z);
             context.Write((short)(Speed.X * 100.0f));
             context.Write((short)(Speed.Y * 100.0f));
             context.Write((short)(Speed.Z * 100.0f));
-            context.Write((Quaternion)Orientation);
+            context.Write(Orientation);
             context.Write(age);
 			int ind = (Attach != null) ? Attach.ServerIndex : -1;
             context.Write(ind);
@@ -377,7 +375,7 @@ namespace Cheetah
             Vector3 speed = new Vector3((context.ReadInt16()) / 100.0f,
                 (context.ReadInt16()) / 100.0f,
                 (context.ReadInt16()) / 100.0f);
-            pos += speed * (float)context.Latency;
+            pos += speed * context.Latency;
             Quaternion orient = context.ReadQuaternion();
 			float age = context.ReadSingle();
 
@@ -392,14 +390,13 @@ namespace Cheetah
                 }
                 this.Speed = speed;
                 {
-                    Quaternion q = (Quaternion)orient;
                     if (Root.Instance.IsAuthoritive == false && this.age > 0.5f)
                     {
-                        orientation.Original = q;
+                        orientation.Original = orient;
                     }
                     else
                     {
-                        Orientation = orientation.Smoothed = q;
+                        Orientation = orientation.Smoothed = orient;
                     }
                 }
 				this.age = age;
@@ -413,8 +410,7 @@ namespace Cheetah
         }
         public override string ToString()
         {
-            string s = base.ToString();
-            return s;
+            return base.ToString();
         }
 
         public virtual bool DrawLocal(IDrawable d)
