@@ -14,7 +14,7 @@ namespace Cheetah {
         /// </summary>
         public static AxisInfo[] WSAD = new AxisInfo[] {
             new AxisInfo((int)'d', (int)'a'), new AxisInfo((int)'w', (int)'s') };
-        public KeyboardControl.AxisInfo[] Axis;
+        public AxisInfo[] Axis;
         public KeyboardControl(IKeyboard k) {
             kb = k;
             // This shares the static array, so changing an element of Axis changes WSAD for every

@@ -28,14 +28,12 @@ namespace Cheetah
 		{
 			// Datagrams longer than this buffer make ReceiveFrom throw a SocketException.
 			byte[] recbuf = new byte[8192]; //8 KB
-			IPEndPoint iep = new IPEndPoint(IPAddress.Any, 0);
-			EndPoint ep = (EndPoint)iep;
+			EndPoint ep = new IPEndPoint(IPAddress.Any, 0);
 			// A zero timeout never blocks. Each tick drains the datagrams already queued and then
 			// returns.
 			while (Sock.Poll(0, SelectMode.SelectRead))
 			{
-				int recbytes;
-				recbytes = Sock.ReceiveFrom(recbuf,ref ep);
+				int recbytes = Sock.ReceiveFrom(recbuf,ref ep);
 				if (recbytes>0)
 				{
 					// Every handler sees every datagram. A null answer means "no reply". Each
